@@ -1,0 +1,16 @@
+using UnityEngine;
+using UnityEngine.AI;
+
+public class CreateNavMeshScript : MonoBehaviour
+{
+    // Start is called before the first frame update
+    void Start()
+    {
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using Mirror;
+
+[System.Serializable]
+public class OldItem {
+    
+}
