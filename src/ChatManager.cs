@@ -1,6 +1,7 @@
 using System;
 using Mirror;
 using UnityEngine;
+using UnityEngine.UI;
 
 
 /// <summary>
@@ -18,34 +19,80 @@ public class ChatManager : NetworkBehaviour
     float timeOfLastActivity;
     public float lengthToKeepChatOpenOnActivity = 10;
 
+    // The chat box: its Text shows the messages and the line being typed
+    public Text chatText;
+
     void Start()
     {
 
     }
 
+    /// <summary>
+    /// Return opens the box for typing and sends the typed line; escape closes it. The box stays shown
+    /// while typing and for lengthToKeepChatOpenOnActivity seconds after the last activity.
+    /// </summary>
     void Update()
     {
+        if (typingMessage)
+        {
+            if (Input.GetKeyDown("return"))
+            {
+                SendMessage();
+                CloseChatBox();
+            }
+            else if (Input.GetKeyDown("escape"))
+            {
+                CloseChatBox();
+            }
+            else if (Input.inputString.Length > 0)
+            {
+                currentBuffer += Input.inputString;
+                timeOfLastActivity = Time.time;
+            }
+        }
+        else if (Input.GetKeyDown("return"))
+        {
+            OpenChatBox();
+        }
 
+        if (typingMessage || Time.time <= timeOfLastActivity + lengthToKeepChatOpenOnActivity)
+        {
+            ShowChatBox();
+        }
+        else
+        {
+            HideChatBox();
+        }
     }
 
     void OpenChatBox()
     {
-
+        typingMessage = true;
+        timeOfLastActivity = Time.time;
     }
 
     void CloseChatBox()
     {
-
+        typingMessage = false;
+        currentBuffer = "";
+        timeOfLastActivity = Time.time;
     }
 
     void HideChatBox()
     {
-
+        chatText.gameObject.SetActive(false);
     }
 
     void ShowChatBox()
     {
-
+        // Oldest message first; the oldest entry sits length entries behind insertIndex
+        string text = "";
+        for (int i = 0; i < length; i++)
+        {
+            text += chatMessages[(insertIndex - length + i + chatMessages.Length) % chatMessages.Length].message + "\n";
+        }
+        chatText.text = typingMessage ? text + "> " + currentBuffer : text;
+        chatText.gameObject.SetActive(true);
     }
 
     void ExecuteCommand()

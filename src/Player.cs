@@ -174,6 +174,7 @@ public class Player : NetworkBehaviour
 
     public void PickUp(Item item)
     {
+        inventory.AddItem(item);
     }
 
     /// <summary>
@@ -464,7 +465,7 @@ public class Player : NetworkBehaviour
         float damage = TemperatureController.CalculateDamage(temperature, IsWet());
 
         // Apply damage modifiers
-        damage *= damage < 0 && nearestFires.Count > 0 ? PlayerData.coldDamageReductionNearFire : 1.0f;
+        damage *= damage > 0 && nearestFires.Count > 0 ? PlayerData.coldDamageReductionNearFire : 1.0f;
         
         // Apply damage
         health = health - damage;

@@ -132,7 +132,7 @@ public class PlayerCursor : MonoBehaviour
     }
     public void OnLeftClick(Interactable interactable)
     {
-
+        PlaceItem(interactable.GetComponent<Inventory>());
     }
 
     public void OnRightClick(InventorySlot inventorySlot)
@@ -256,7 +256,14 @@ public class PlayerCursor : MonoBehaviour
 
     public void PlaceItem(Inventory inventory, int amount = -1)
     {
+        if (!IsHoldingItem() || inventory == null)
+        {
+            return;
+        }
 
+        // The inventory takes what fits; UpdateUI clears the placeholder once nothing is held
+        inventory.AddItem(GetItem(), amount);
+        UpdateUI();
     }
 
     // Put item back in placeholder slot, or in original slot if for some reason no placeholder is found

@@ -29,3 +29,9 @@ public class SpawnRelation
     public float minDistance = -1;
     public float maxDistance = -1;
 }
+
+// The rules world generation follows when placing this prefab
+public class Spawnable : MonoBehaviour
+{
+    public SpawnRules spawnRules = new SpawnRules();
+}

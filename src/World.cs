@@ -69,6 +69,7 @@ public class World : NetworkBehaviour
             CreateFirstChunks();
             Debug.Log("(Server) Finished creating first chunks");
             SetSpawn();
+            SpawnPlayer();
             isSynced = true;
             Debug.Log("Player is now synced");
         }

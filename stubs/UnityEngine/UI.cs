@@ -1,0 +1,70 @@
+// Stand-in for Unity's UI and EventSystems (not Unity's code): the UI components keep their values; nothing is drawn, and the host calls the pointer handlers.
+namespace UnityEngine.UI
+{
+    [RequireComponent(typeof(RectTransform))]
+    public class Graphic : Behaviour
+    {
+        public Color color = Color.white;
+        public Material material;
+    }
+
+    public class Text : Graphic
+    {
+        public string text = "";
+    }
+
+    public class Image : Graphic
+    {
+        public Sprite sprite;
+    }
+
+    public class RawImage : Graphic
+    {
+        public Texture texture;
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class Slider : Behaviour
+    {
+        public float value;
+        public float minValue;
+        public float maxValue = 1f;
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class GridLayoutGroup : Behaviour
+    {
+        public Vector2 spacing;
+        public Vector2 cellSize = new Vector2(100, 100);
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public class PointerEventData
+    {
+        public enum InputButton
+        {
+            Left,
+            Right,
+            Middle
+        }
+
+        public InputButton button;
+    }
+
+    public interface IPointerEnterHandler
+    {
+        void OnPointerEnter(PointerEventData eventData);
+    }
+
+    public interface IPointerExitHandler
+    {
+        void OnPointerExit(PointerEventData eventData);
+    }
+
+    public interface IPointerClickHandler
+    {
+        void OnPointerClick(PointerEventData eventData);
+    }
+}
