@@ -200,8 +200,10 @@ public static class Program
         IEnumerable<string> nearby = GameObject.all
             .Where(o => o.activeInHierarchy && o.transform.parent != null && o.transform.parent.GetComponent<Chunk>() != null || o.GetComponent<ItemObject>() != null)
             .Where(o => o.activeInHierarchy && Vector3.Distance(o.transform.position, player.transform.position) <= 4f)
-            .OrderBy(o => Vector3.Distance(o.transform.position, player.transform.position))
-            .Select(o => $"{o.name} {Vector3.Distance(o.transform.position, player.transform.position):0.#}m");
+            .GroupBy(o => o.name)
+            .Select(g => (name: g.Key, count: g.Count(), distance: g.Min(o => Vector3.Distance(o.transform.position, player.transform.position))))
+            .OrderBy(g => g.distance)
+            .Select(g => $"{g.name}{(g.count > 1 ? " x" + g.count : "")} {g.distance:0.#}m");
         lines.Add("nearby: " + string.Join(", ", nearby));
         return lines;
     }

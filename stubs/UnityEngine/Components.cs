@@ -19,8 +19,8 @@ namespace UnityEngine
         public Material sharedMaterial;
         public bool enabled = true;
 
-        // The renderer's own copy of its shared material, made on first access (not copied by Instantiate).
-        private Material instance;
+        // The renderer's own copy of its shared material, made on first access; a clone makes its own.
+        [System.NonSerialized] private Material instance;
 
         public Material material
         {
@@ -179,11 +179,11 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         // The modules are handles: they read and write these fields, as Unity's modules do.
-        [SerializeField] private MinMaxGradient startColor = Color.white;
-        [SerializeField] private MinMaxCurve rateOverTime = 10f;
-        [SerializeField] private MinMaxCurve velocityX;
-        [SerializeField] private MinMaxCurve velocityY;
-        [SerializeField] private MinMaxCurve velocityZ;
+        private MinMaxGradient startColor = Color.white;
+        private MinMaxCurve rateOverTime = 10f;
+        private MinMaxCurve velocityX;
+        private MinMaxCurve velocityY;
+        private MinMaxCurve velocityZ;
 
         public bool isPlaying { get; private set; }
 
