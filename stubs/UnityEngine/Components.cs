@@ -182,7 +182,6 @@ namespace UnityEngine
         private MinMaxGradient startColor = Color.white;
         private MinMaxCurve rateOverTime = 10f;
         private MinMaxCurve velocityX;
-        private MinMaxCurve velocityY;
         private MinMaxCurve velocityZ;
 
         public bool isPlaying { get; private set; }
@@ -263,12 +262,6 @@ namespace UnityEngine
             {
                 get => system.velocityX;
                 set => system.velocityX = value;
-            }
-
-            public MinMaxCurve y
-            {
-                get => system.velocityY;
-                set => system.velocityY = value;
             }
 
             public MinMaxCurve z

@@ -644,7 +644,7 @@ namespace UnityEngine
                     return newDictionary;
             }
             Type type = value.GetType();
-            if (type.IsClass && type != typeof(string) && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type))
+            if (type.IsClass && type != typeof(string) && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type))
             {
                 object copy = Activator.CreateInstance(type, true);
                 CopyFields(value, copy, map);

@@ -26,9 +26,16 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class Slider : Behaviour
     {
-        public float value;
+        private float current;
         public float minValue;
         public float maxValue = 1f;
+
+        // The slider shows its value within its bounds.
+        public float value
+        {
+            get => Mathf.Clamp(current, minValue, maxValue);
+            set => current = value;
+        }
     }
 
     [RequireComponent(typeof(RectTransform))]
