@@ -30,6 +30,13 @@ public class KonamiCodeScript : MonoBehaviour
             }
         }
 
+        // Reset current input if last input is too long ago
+        if (length > 0 && Time.time > timeOfLastInput + minimumInterval) {
+            insertIndex = 0;
+            length = 0;
+            startIndex = 0;
+        }
+
         if (input != "") {
             currentInput[insertIndex] = input;
             insertIndex = (insertIndex + 1) % currentInput.Length;
@@ -39,13 +46,6 @@ public class KonamiCodeScript : MonoBehaviour
                 startIndex = (startIndex + 1) % currentInput.Length;
             }
             timeOfLastInput = Time.time;
-        }
-
-        // Reset current input if last input is too long ago
-        if (length > 0 && Time.time > timeOfLastInput + minimumInterval) {
-            insertIndex = 0;
-            length = 0;
-            startIndex = 0;
         }
 
         // See if current input matches cheat code
