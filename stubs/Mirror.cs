@@ -92,15 +92,7 @@ namespace Mirror
         public void RemoveClientAuthority()
         {
             connectionToClient = null;
-            bool had = hasAuthority;
             hasAuthority = false;
-            if (had)
-            {
-                foreach (NetworkBehaviour behaviour in Behaviours())
-                {
-                    behaviour.OnStopAuthority();
-                }
-            }
         }
 
         // The NetworkBehaviours of this object and its children.
@@ -132,10 +124,6 @@ namespace Mirror
         public bool hasAuthority => netIdentity.hasAuthority;
         public NetworkConnectionToClient connectionToClient => netIdentity.connectionToClient;
 
-        public virtual void OnStartServer()
-        {
-        }
-
         public virtual void OnStartClient()
         {
         }
@@ -144,13 +132,6 @@ namespace Mirror
         {
         }
 
-        public virtual void OnStopAuthority()
-        {
-        }
-
-        public virtual void OnStartLocalPlayer()
-        {
-        }
     }
 
     public static class NetworkServer
@@ -180,22 +161,11 @@ namespace Mirror
             List<NetworkBehaviour> behaviours = identity.Behaviours();
             foreach (NetworkBehaviour behaviour in behaviours)
             {
-                behaviour.OnStartServer();
-            }
-            foreach (NetworkBehaviour behaviour in behaviours)
-            {
                 behaviour.OnStartClient();
             }
             if (ownerConnection != null)
             {
                 identity.AssignClientAuthority(ownerConnection);
-            }
-            if (identity.isLocalPlayer)
-            {
-                foreach (NetworkBehaviour behaviour in behaviours)
-                {
-                    behaviour.OnStartLocalPlayer();
-                }
             }
         }
 
@@ -267,7 +237,6 @@ namespace Mirror
 
         public virtual void OnServerAddPlayer(NetworkConnection conn)
         {
-            NetworkServer.AddPlayerForConnection(conn, Instantiate(playerPrefab));
         }
 
         public void StartHost()

@@ -5,8 +5,6 @@ namespace UnityEngine
 {
     public class AsyncOperation
     {
-        // Nothing runs in the background here, so every operation is already done.
-        public bool isDone => true;
     }
 }
 

@@ -23,7 +23,7 @@ public class RuleTests : GameTest
     // A lit campfire placed as ObjectPlacementManager.PlaceObject does, registered in its chunk
     GameObject Fire(Vector3 position)
     {
-        GameObject fire = Object.Instantiate(Resources.Load<GameObject>("Prefabs/campfire"), position, Quaternion.identity);
+        GameObject fire = Object.Instantiate((GameObject)Resources.Load("Prefabs/campfire"), position, Quaternion.identity);
         NetworkServer.Spawn(fire);
         game.world.GetChunkFromCoord(position).GetComponent<Chunk>().AddObjectToChunk(fire);
         return fire;

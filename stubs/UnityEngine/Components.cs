@@ -16,28 +16,13 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public Material sharedMaterial;
-        public bool enabled = true;
-
-        // The renderer's own copy of its shared material, made on first access; a clone makes its own.
+        // Each renderer makes its own material on first access; a clone makes its own.
         [System.NonSerialized] private Material instance;
 
         public Material material
         {
-            get
-            {
-                if (instance == null || instance != sharedMaterial)
-                {
-                    instance = sharedMaterial != null ? new Material(sharedMaterial) : new Material(Shader.Find("Standard"));
-                    sharedMaterial = instance;
-                }
-                return instance;
-            }
-            set
-            {
-                instance = value;
-                sharedMaterial = value;
-            }
+            get => instance ?? (instance = new Material(Shader.Find("Standard")));
+            set => instance = value;
         }
     }
 
@@ -61,25 +46,9 @@ namespace UnityEngine
             this.shader = shader;
         }
 
-        public Material(Material source)
-        {
-            name = source.name;
-            shader = source.shader;
-            color = source.color;
-            mainTextureScale = source.mainTextureScale;
-            mainTextureOffset = source.mainTextureOffset;
-            keywords = new HashSet<string>(source.keywords);
-            textures = new Dictionary<string, Texture>(source.textures);
-            floats = new Dictionary<string, float>(source.floats);
-        }
-
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
 
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
-
         public void SetTexture(string propertyName, Texture texture) => textures[propertyName] = texture;
-
-        public Texture GetTexture(string propertyName) => textures.TryGetValue(propertyName, out Texture texture) ? texture : null;
 
         public void SetFloat(string propertyName, float value) => floats[propertyName] = value;
 

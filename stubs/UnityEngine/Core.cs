@@ -21,8 +21,6 @@ namespace UnityEngine
             set { if (this is Component c) c.gameObject.objectName = value; else objectName = value; }
         }
 
-        public int GetInstanceID() { return instanceId; }
-
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
         public static bool operator ==(Object a, Object b)
         {
@@ -87,8 +85,6 @@ namespace UnityEngine
         {
             get { return active && !destroyed && (transformComponent.parentTransform == null || transformComponent.parentTransform.gameObject.activeInHierarchy); }
         }
-
-        public bool CompareTag(string t) { return tag == t; }
 
         internal void SetActiveSilently(bool value) { active = value; }
 
@@ -174,7 +170,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return owner; } }
         public Transform transform { get { return owner.transform; } }
         public string tag { get { return owner.tag; } set { owner.tag = value; } }
-        public bool CompareTag(string t) { return owner.tag == t; }
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
         public Component GetComponent(Type type) { return owner.GetComponent(type); }
         public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
@@ -211,11 +206,6 @@ namespace UnityEngine
             PlayerLoop.Advance(coroutine);
             if (!coroutine.done) PlayerLoop.coroutines.Add(coroutine);
             return coroutine;
-        }
-
-        public void StopAllCoroutines()
-        {
-            PlayerLoop.coroutines.RemoveAll(c => c.owner == this);
         }
     }
 
@@ -254,7 +244,6 @@ namespace UnityEngine
         public Vector3 localPosition { get { return localPositionValue; } set { localPositionValue = value; } }
         public Quaternion localRotation { get { return localRotationValue; } set { localRotationValue = value; } }
         public Vector3 localScale { get { return localScaleValue; } set { localScaleValue = value; } }
-        public Vector3 localEulerAngles { get { return localRotationValue.eulerAngles; } set { localRotationValue = Quaternion.Euler(value); } }
 
         public Vector3 position
         {
@@ -266,18 +255,15 @@ namespace UnityEngine
             get { return parentTransform == null ? localRotationValue : parentTransform.rotation * localRotationValue; }
             set { localRotationValue = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 lossyScale
         {
             get { return parentTransform == null ? localScaleValue : Vector3.Scale(parentTransform.lossyScale, localScaleValue); }
         }
 
+        public Vector3 eulerAngles { get { return rotation.eulerAngles; } }
         public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
 
         public Vector3 TransformPoint(Vector3 point) { return position + rotation * Vector3.Scale(lossyScale, point); }
-        public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
         public Vector3 InverseTransformPoint(Vector3 point)
         {
             Vector3 local = Quaternion.Inverse(rotation) * (point - position);
@@ -285,7 +271,7 @@ namespace UnityEngine
             return new Vector3(s.x == 0 ? 0 : local.x / s.x, s.y == 0 ? 0 : local.y / s.y, s.z == 0 ? 0 : local.z / s.z);
         }
 
-        public Transform parent { get { return parentTransform; } set { SetParent(value, true); } }
+        public Transform parent { get { return parentTransform; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
@@ -410,7 +396,6 @@ namespace UnityEngine
             Input.Clear();
             Resources.registry.Clear();
             Mirror.NetworkServer.Shutdown();
-            Mirror.NetworkClient.Shutdown();
         }
 
         static void Run(string message)
@@ -687,6 +672,5 @@ namespace UnityEngine
             Object asset = Load(path);
             return type.IsInstanceOfType(asset) ? asset : null;
         }
-        public static T Load<T>(string path) where T : Object { return Load(path) as T; }
     }
 }

@@ -6,12 +6,12 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Comma = 44, Period = 46,
+        None = 0, Tab = 9, Return = 13, Escape = 27, Space = 32, Comma = 44, Period = 46,
         Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
         BackQuote = 96,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        RightShift = 303, LeftShift, RightControl, LeftControl,
+        LeftShift = 304, LeftControl = 306,
     }
 
     public static class Input
@@ -33,9 +33,7 @@ namespace UnityEngine
 
         public static bool GetKey(string name) { return held.Contains(name); }
         public static bool GetKeyDown(string name) { return down.Contains(name); }
-        public static bool GetKey(KeyCode key) { return GetKey(Name(key)); }
         public static bool GetKeyDown(KeyCode key) { return GetKeyDown(Name(key)); }
-        public static bool GetMouseButton(int button) { return GetKey("mouse " + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown("mouse " + button); }
 
         public static float GetAxis(string axisName)
@@ -54,14 +52,11 @@ namespace UnityEngine
                 case KeyCode.Comma: return ",";
                 case KeyCode.Period: return ".";
                 case KeyCode.BackQuote: return "`";
-                case KeyCode.Backspace: return "backspace";
                 case KeyCode.UpArrow: return "up";
                 case KeyCode.DownArrow: return "down";
                 case KeyCode.RightArrow: return "right";
                 case KeyCode.LeftArrow: return "left";
-                case KeyCode.RightShift: return "right shift";
                 case KeyCode.LeftShift: return "left shift";
-                case KeyCode.RightControl: return "right ctrl";
                 case KeyCode.LeftControl: return "left ctrl";
             }
             if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9) return ((int)(key - KeyCode.Alpha0)).ToString();

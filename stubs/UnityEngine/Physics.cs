@@ -27,7 +27,6 @@ namespace UnityEngine
             set => rayDirection = value.normalized;
         }
 
-        public Vector3 GetPoint(float distance) => rayOrigin + rayDirection * distance;
     }
 
     public struct RaycastHit
@@ -398,7 +397,7 @@ namespace UnityEngine
         }
 
         // Half extents of the view at depth 1 (vertical field of view, screen aspect).
-        private float TanHalfHeight => Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+        private float TanHalfHeight => MathF.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
         private float TanHalfWidth => TanHalfHeight * Screen.width / Screen.height;
 
         // Screen pixels from the bottom left; the ray starts on the near plane.

@@ -42,7 +42,6 @@ namespace UnityEngine.UI
     public class GridLayoutGroup : Behaviour
     {
         public Vector2 spacing;
-        public Vector2 cellSize = new Vector2(100, 100);
     }
 }
 
