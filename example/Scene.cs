@@ -76,7 +76,6 @@ public static class Scene
         chatText = Child(canvas, "ChatBox").AddComponent<Text>();
         chat.chatText = chatText;
         game.hotbar = Child(canvas, "Hotbar").AddComponent<Hotbar>();
-        game.hotbar.game = game;
 
         // Inventory UI: the cursor with its one-slot inventory, and three hidden panes
         GameObject inventoryUI = Child(canvas, "InventoryUI");
@@ -115,8 +114,7 @@ public static class Scene
         Resources.Add("Prefabs/smallChest", ChestPrefab());
         Resources.Add("Prefabs/SplatBrush", Prefab("SplatBrush").AddComponent<ParticleSystem>().gameObject);
         Resources.Add("Prefabs/StaticSplatBrush", Prefab("StaticSplatBrush", typeof(RectTransform), typeof(Image)));
-        GameObject customBrush = Prefab("CustomSplatBrush", typeof(MeshFilter), typeof(MeshRenderer));
-        Resources.Add("Prefabs/CustomSplatBrush", customBrush);
+        Resources.Add("Prefabs/CustomSplatBrush", Prefab("CustomSplatBrush", typeof(MeshFilter), typeof(MeshRenderer)));
         Resources.Add("Animals/Rabbit1", Prefab("Rabbit1", typeof(Rigidbody), typeof(AuthorityManager)));
         // Blank placeholders for the art and sound
         Resources.Add("ItemSprites/log", new Sprite());
