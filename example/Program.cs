@@ -150,11 +150,17 @@ public static class Program
         PlayerLoop.Step();
     }
 
-    // The pointer enters slot I of a pane and clicks it; the mouse is then over the UI, not the world
+    // The pointer enters slot I of a pane and clicks it; the mouse is then over the UI, not the world.
+    // As Unity's EventSystem, only a slot that is shown gets the pointer.
     static void ClickSlot(string pane, int index, bool right)
     {
         UIPane uiPane = pane == "left" ? Scene.paneLeft : pane == "right" ? Scene.paneRight : Scene.paneMiddle;
         InventorySlot slot = ((InventoryUI)uiPane.containerUI).inventorySlots[index];
+        if (!slot.gameObject.activeInHierarchy)
+        {
+            Console.WriteLine("? slot " + index + " of the " + pane + " pane is not shown");
+            return;
+        }
         MoveMouse(new Vector3(Screen.width / 2, Screen.height - 1, 0));
         pointerSlot = slot;
         slot.OnPointerEnter(new PointerEventData());

@@ -69,7 +69,6 @@ namespace Mirror
     // State is kept in properties (private backing fields), so Instantiate does not copy it into clones.
     public class NetworkIdentity : MonoBehaviour
     {
-        public uint netId { get; internal set; }
         public NetworkConnectionToClient connectionToClient { get; internal set; }
         public bool hasAuthority { get; internal set; }
         public bool isLocalPlayer { get; internal set; }
@@ -122,7 +121,6 @@ namespace Mirror
         public bool isClientOnly => isClient && !isServer;
         public bool isLocalPlayer => netIdentity.isLocalPlayer;
         public bool hasAuthority => netIdentity.hasAuthority;
-        public NetworkConnectionToClient connectionToClient => netIdentity.connectionToClient;
 
         public virtual void OnStartClient()
         {
@@ -138,7 +136,6 @@ namespace Mirror
     {
         public static bool active { get; internal set; }
         public static Dictionary<int, NetworkConnectionToClient> connections = new Dictionary<int, NetworkConnectionToClient>();
-        private static uint nextNetId = 1;
 
         public static void Spawn(GameObject obj)
         {
@@ -156,7 +153,6 @@ namespace Mirror
             {
                 return;
             }
-            identity.netId = nextNetId++;
             identity.spawned = true;
             List<NetworkBehaviour> behaviours = identity.Behaviours();
             foreach (NetworkBehaviour behaviour in behaviours)
@@ -196,7 +192,6 @@ namespace Mirror
         {
             active = false;
             connections.Clear();
-            nextNetId = 1;
             NetworkClient.Shutdown();
         }
     }

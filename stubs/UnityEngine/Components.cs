@@ -51,8 +51,6 @@ namespace UnityEngine
         public void SetTexture(string propertyName, Texture texture) => textures[propertyName] = texture;
 
         public void SetFloat(string propertyName, float value) => floats[propertyName] = value;
-
-        public float GetFloat(string propertyName) => floats.TryGetValue(propertyName, out float value) ? value : 0f;
     }
 
     public class Shader : Object
@@ -64,39 +62,28 @@ namespace UnityEngine
     public enum FilterMode
     {
         Point,
-        Bilinear,
-        Trilinear
+        Bilinear
     }
 
     public class Texture : Object
     {
-        public int width;
-        public int height;
         public FilterMode filterMode = FilterMode.Bilinear;
     }
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
     }
 
     public class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth)
         {
-            this.width = width;
-            this.height = height;
         }
     }
 
     public enum LightShadows
     {
         None,
-        Hard,
         Soft
     }
 

@@ -42,8 +42,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Cloner.Clone(original, position, rotation, null); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Clone(original, null, null, parent); }
         public static Object Instantiate(Object original) { return Cloner.Clone(original, null, null, null); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Cloner.Clone(original, position, rotation, null); }
-        public static Object Instantiate(Object original, Transform parent) { return Cloner.Clone(original, null, null, parent); }
     }
 
     public class GameObject : Object
@@ -170,10 +168,8 @@ namespace UnityEngine
         public Transform transform { get { return owner.transform; } }
         public string tag { get { return owner.tag; } set { owner.tag = value; } }
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return owner.GetComponent(type); }
         public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return owner.GetComponentInChildren<T>(includeInactive); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
     }
 
     public class Behaviour : Component
@@ -223,7 +219,7 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Vector3 localPositionValue;
         internal Quaternion localRotationValue = Quaternion.identity;
@@ -273,7 +269,6 @@ namespace UnityEngine
         public Transform parent { get { return parentTransform; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
-        public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 
         public void SetParent(Transform newParent) { SetParent(newParent, true); }
         internal void SetParentSilently(Transform newParent)
@@ -344,8 +339,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public class HeaderAttribute : Attribute
     {
-        public readonly string header;
-        public HeaderAttribute(string header) { this.header = header; }
+        public HeaderAttribute(string header) { }
     }
 
     // The host's player loop: one Step is one frame.
@@ -537,32 +531,25 @@ namespace UnityEngine
     {
         internal static Object Clone(Object original, Vector3? position, Quaternion? rotation, Transform parent)
         {
-            if (original is GameObject || original is Component)
+            GameObject source = (GameObject)original;
+            var map = new Dictionary<Object, Object>();
+            var pairs = new List<(GameObject, GameObject)>();
+            GameObject root = CloneTree(source, null, map, pairs);
+            root.name = source.name + "(Clone)";
+            foreach (var (from, to) in pairs)
             {
-                GameObject source = original is GameObject g ? g : ((Component)original).gameObject;
-                var map = new Dictionary<Object, Object>();
-                var pairs = new List<(GameObject, GameObject)>();
-                GameObject root = CloneTree(source, null, map, pairs);
-                root.name = source.name + "(Clone)";
-                foreach (var (from, to) in pairs)
-                {
-                    for (int i = 1; i < from.components.Count; i++) CopyFields(from.components[i], to.components[i], map);
-                }
-                if (parent != null) root.transform.SetParentSilently(parent);
-                if (position.HasValue) root.transform.position = position.Value;
-                if (rotation.HasValue) root.transform.rotation = rotation.Value;
-                foreach (var (_, to) in pairs) GameObject.all.Add(to);
-                foreach (var (_, to) in pairs)
-                {
-                    if (!to.activeInHierarchy) continue;
-                    foreach (MonoBehaviour b in to.components.OfType<MonoBehaviour>().ToList()) PlayerLoop.Wake(b);
-                }
-                return map[original];
+                for (int i = 1; i < from.components.Count; i++) CopyFields(from.components[i], to.components[i], map);
             }
-            var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-            CopyFields(original, copy, new Dictionary<Object, Object>());
-            copy.name = original.name + "(Clone)";
-            return copy;
+            if (parent != null) root.transform.SetParentSilently(parent);
+            if (position.HasValue) root.transform.position = position.Value;
+            if (rotation.HasValue) root.transform.rotation = rotation.Value;
+            foreach (var (_, to) in pairs) GameObject.all.Add(to);
+            foreach (var (_, to) in pairs)
+            {
+                if (!to.activeInHierarchy) continue;
+                foreach (MonoBehaviour b in to.components.OfType<MonoBehaviour>().ToList()) PlayerLoop.Wake(b);
+            }
+            return root;
         }
 
         static GameObject CloneTree(GameObject source, Transform parent, Dictionary<Object, Object> map, List<(GameObject, GameObject)> pairs)

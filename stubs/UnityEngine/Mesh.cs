@@ -25,7 +25,6 @@ namespace UnityEngine
 
         public int[] triangles
         {
-            get => (int[])triangleArray.Clone();
             set
             {
                 triangleArray = (int[])value.Clone();
@@ -35,7 +34,6 @@ namespace UnityEngine
 
         public Vector2[] uv
         {
-            get => (Vector2[])uvArray.Clone();
             set => uvArray = (Vector2[])value.Clone();
         }
 
