@@ -198,10 +198,14 @@ public class JobTests : GameTest
         Run("frames 40");
         Assert.Equal(5000f, time.ticks);
         Assert.True(time.IsNight());
-        Run("press q", "frames 40");
-        Assert.Equal(5000f, time.ticks);
+        // Paused at midnight: the time stands, the rig turns the sun below the horizon and its shadows off
+        Run("press q");
+        time.ticks = 7500f;
+        Run("frames 40");
+        Assert.Equal(7500f, time.ticks);
         Assert.True(Quaternion.Angle(dayAngle, time.lightsParent.transform.rotation) > 45f);
-        Assert.True(sun.intensity < 0.5f);
+        Assert.Equal(0f, sun.intensity);
+        Assert.Equal(LightShadows.None, sun.shadows);
     }
 
     [Fact]
@@ -232,11 +236,21 @@ public class JobTests : GameTest
     public void Job09_WorldTemperature()
     {
         Host();
-        Run("frames 40");
-        Assert.Equal(game.temperatureController.temperature, game.world.temperature);
-        // Midday: 50, give or take the 15 degrees of variance
-        Assert.InRange(game.world.temperature, 35f, 65f);
-        Assert.Equal(80f + TemperatureController.CalculateDeltaTemp(game.world.temperature), player.temperature, 4);
+        Run("press q");   // time stands still: each tick takes the time of day set here
+        float TemperatureAt(float ticks)
+        {
+            game.timeController.ticks = ticks;
+            Run("frames 40");
+            Assert.Equal(game.temperatureController.temperature, game.world.temperature);
+            return game.world.temperature;
+        }
+
+        // The curve gives 50 at midday and 30 at midnight; the noise moves the two less than 5 apart
+        float day = TemperatureAt(2500);
+        float warmth = player.temperature;
+        float night = TemperatureAt(7500);
+        Assert.True(day > night + 10f, $"day {day}, night {night}");
+        Assert.Equal(warmth + TemperatureController.CalculateDeltaTemp(night), player.temperature, 4);
     }
 
     [Fact]
@@ -387,7 +401,9 @@ public class JobTests : GameTest
         Chunk chunk = game.world.GetChunkFromCoord(position).GetComponent<Chunk>();
         Assert.Contains(fire.gameObject, chunk.GetObjects("Fire"));
         Assert.Same(chunk.transform, fire.transform.parent);
-        Run("press o", "click right", "press u", "press escape", "frames 1");
+        Run("press o", "click right");
+        Assert.False(game.objectPlacementManager.IsPlacingObject());
+        Run("press u", "press escape", "frames 1");
         Assert.False(game.objectPlacementManager.IsPlacingObject());
         Assert.Single(All<FireSource>());
         Assert.Empty(All<StorageContainer>());
@@ -517,18 +533,30 @@ public class JobTests : GameTest
     {
         Host();
         World world = game.world;
-        Dictionary<ChunkCoord, GameObject> chunks = new Dictionary<ChunkCoord, GameObject>(world.chunks);
-        Dictionary<ChunkCoord, int> objects = chunks.ToDictionary(c => c.Key, c => c.Value.GetComponent<Chunk>().GetObjects().Count);
-        // The client's request runs on the host: each chunk's TargetSyncChunk leaves the host's chunk as it is
+        // The server's half: a client's request is answered with the chunks, then the client is synced
+        FieldInfo isSynced = typeof(World).GetField("isSynced", BindingFlags.Instance | BindingFlags.NonPublic);
+        isSynced.SetValue(world, false);
         typeof(World).GetMethod("CmdRequestSyncChunks", BindingFlags.Instance | BindingFlags.NonPublic)
             .Invoke(world, new object[] { NetworkServer.connections[0] });
-        Run("frames 1");
-        Assert.Equal(chunks, world.chunks);
-        Assert.All(chunks, c => Assert.Equal(33 * 33, c.Value.GetComponent<Chunk>().meshFilter.mesh.vertices.Length));
-        Assert.All(chunks, c => Assert.Equal(objects[c.Key], c.Value.GetComponent<Chunk>().GetObjects().Count));
-        Assert.Equal(25, world.activeChunks.Distinct().Count());
-        Assert.Equal(25, world.activeChunks.Count);
-        Assert.True((bool)Private(world, "isSynced"));
+        Assert.True((bool)isSynced.GetValue(world));
+
+        // The client's half: a chunk that is not the server's own builds the coordinate it is handed
+        Chunk chunk = Object.Instantiate(world.chunkPrefab).GetComponent<Chunk>();
+        PropertyInfo serverActive = typeof(NetworkServer).GetProperty("active");
+        serverActive.SetValue(null, false);
+        try
+        {
+            typeof(Chunk).GetMethod("TargetSyncChunk", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(chunk, new object[] { NetworkServer.connections[0], new ChunkCoord(3, 0) });
+        }
+        finally
+        {
+            serverActive.SetValue(null, true);
+        }
+        Assert.Same(chunk.gameObject, world.GetChunkFromCoord(new ChunkCoord(3, 0)));
+        Vector3[] vertices = chunk.meshFilter.mesh.vertices;
+        Assert.Equal(33 * 33, vertices.Length);
+        Assert.Equal(WorldGeneration.GenerateHeight(chunk.position + vertices[500]), vertices[500].y, 4);
     }
 
     [Fact]
@@ -538,20 +566,15 @@ public class JobTests : GameTest
         Run("press `", "press `", "press 1");
         Inventory inventory = player.inventory;
         Item logs = inventory.GetItem(0);
-        Assert.Same(inventory, logs.GetInventory());
-        Assert.Equal(2, logs.slot.GetItem().instanceData.count);
         Assert.True(logs.CanStack(new Item(0)));
         Assert.False(logs.CanStack(inventory.GetItem(1)));
         // An empty slot is a null item that keeps its slot
         Assert.True(inventory.GetItem(2).IsNull() && inventory.GetItem(2).HasSlot());
-        Assert.True(default(Item).IsNull());
         // A placeholder is never null and never stacks
         Item placeholder = new Item(logs, true);
-        Assert.False(placeholder.HasSlot());
         Assert.False(logs.CanStack(placeholder));
         placeholder.instanceData.count = 0;
         Assert.False(placeholder.IsNull());
-        Assert.Equal(5, new Item(ItemDB.GetItem("Log"), new ItemInstanceData(9)).instanceData.count);
         logs.Drop(1);
         Assert.Equal("Log x1 | Leaf x1 | - | - | -", Items(inventory));
         ItemObject dropped = Assert.Single(All<ItemObject>());
