@@ -54,7 +54,7 @@ public class AuthorityManager : NetworkBehaviour
         }
         else
         {
-            CmdRequestAuth(game.player.GetComponent<NetworkIdentity>().connectionToClient);
+            CmdRequestAuth();
         }
     }
 
@@ -71,8 +71,9 @@ public class AuthorityManager : NetworkBehaviour
         }
     }
 
+    // Mirror fills connection with the sender's connection on the server
     [Command(ignoreAuthority = true)]
-    private void CmdRequestAuth(NetworkConnectionToClient connection)
+    private void CmdRequestAuth(NetworkConnectionToClient connection = null)
     {
         Debug.Log("(SyncPositionScript) Requesting auth from: " + connection);
 
@@ -136,7 +137,7 @@ public class AuthorityManager : NetworkBehaviour
     {
         if (isActiveAndEnabled)
         {
-            CmdRequestAuth(game.player.GetComponent<NetworkIdentity>().connectionToClient);
+            CmdRequestAuth();
         }
     }
 

@@ -22,7 +22,7 @@ public class CanPickUp : Interactable
         }
     }
     
-    [Command]
+    [Command(ignoreAuthority = true)]
     private void CmdPickUp(Player player) 
     {
         ServerPickUp(player);

@@ -218,7 +218,7 @@ public class CharacterControllerScript : NetworkBehaviour
         Debug.Log(crouchDistDEBUG);
 
         //If second condition remains true then we know that our distance to ground is less than 1 and there is a sufficient downward velocity that were about to land
-        bool aboutToTouchGround = (this.isGrounded || rigidBody.velocity.y < this.isFallingVelocityThreshold && this.distToGround < this.isLandingDistanceThreshold);
+        bool aboutToTouchGround = (this.isGrounded || rigidBody.velocity.y < this.isFallingVelocityThreshold && this.distToGround >= 0 && this.distToGround < this.isLandingDistanceThreshold);
 
         string variableDEBUG = "FallingVelocity: " + (Mathf.Round(rigidBody.velocity.y * 1000.0f)/1000.0f).ToString() + " DistToGround: " + this.distToGround.ToString() + " AboutToTouchGround: " + aboutToTouchGround.ToString();
         Debug.Log(variableDEBUG);
@@ -366,7 +366,7 @@ public class CharacterControllerScript : NetworkBehaviour
                         totalT = 7.2f;
                         while (t < totalT && this.konamiCodeActive)
                         {
-                            MoveCameraTowards(cameraDefaultPosition, -0.0025f);
+                            MoveCameraTowards(cameraDefaultPosition, 0.0025f);
                             RotateCamera(-0.3f);
                             yield return null;
                             t += Time.deltaTime;

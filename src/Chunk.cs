@@ -50,7 +50,7 @@ public class Chunk : NetworkBehaviour
 		waterPlane.transform.SetParent(transform);
 		// Unity's plane is 10 units wide, so scale 0.2*w gives a plane twice the chunk width.
 		waterPlane.transform.localScale = new Vector3(0.2f * WorldData.chunkWidth, 1.0f, 0.2f * WorldData.chunkWidth);
-		waterPlane.transform.localPosition = new Vector3(WorldData.chunkWidth, WorldGeneration.waterLevel, WorldData.chunkWidth / 2);
+		waterPlane.transform.localPosition = new Vector3(WorldData.chunkWidth / 2, WorldGeneration.waterLevel, WorldData.chunkWidth / 2);
 
 
 		splatMapBackground.transform.SetParent(transform);
@@ -440,7 +440,7 @@ public class Chunk : NetworkBehaviour
 		if (x != 0 && z != 0)
 		{
 			// A diagonal offset yields only the single corner normal.
-			return new Vector3[] { baseNormals[(z == -1 ? normalCount - edgeSize : 0) + (x == -1 ? 0 : edgeSize - 1)] };
+			return new Vector3[] { baseNormals[(z == -1 ? 0 : normalCount - edgeSize) + (x == -1 ? 0 : edgeSize - 1)] };
 		}
 
 		Vector3[] neighborNormals = new Vector3[edgeSize];
@@ -566,7 +566,7 @@ public class Chunk : NetworkBehaviour
 
 	public float GetHeightValue(int x, int z)
 	{
-		return vertices[z * (WorldData.chunkHeight + 1) + x].y;
+		return vertices[z * (WorldData.chunkWidth + 1) + x].y;
 	}
 
 	public float GetHeightValue(float x, float z)

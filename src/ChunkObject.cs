@@ -80,7 +80,7 @@ public class ChunkObject : NetworkBehaviour
     [Command(ignoreAuthority = true)]
     private void CmdDestroyObject()
     {
-        RpcDestroyObject();
+        DestroyObject();
     }
     [ClientRpc]
     private void RpcDestroyObject() 
@@ -99,6 +99,13 @@ public class ChunkObject : NetworkBehaviour
     {
         if (isServer) {
             RpcDestroyObject();
+            // A ClientRpc does not run on a dedicated server, so it removes its own copy here
+            if (!isClient) {
+                NetworkServer.UnSpawn(gameObject);
+                Destroy(gameObject);
+                if (parentChunk && parentChunk.GetComponent<Chunk>() != null)
+                    parentChunk.GetComponent<Chunk>().RemoveObjectFromChunk(gameObject);
+            }
         } else {
             CmdDestroyObject();
         }

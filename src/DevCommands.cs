@@ -94,8 +94,8 @@ public class DevCommands : NetworkBehaviour {
     private void CmdSpawnRabbit(Vector3 spawnPos)
     {
         GameObject animal = GameObject.Instantiate(Resources.Load("Animals/Rabbit1", typeof(GameObject))) as GameObject;
-        NetworkServer.Spawn(animal, NetworkServer.connections[0]);
         animal.transform.position = spawnPos;
+        NetworkServer.Spawn(animal, NetworkServer.connections[0]);
         animals.Add(animal);
     }
 

@@ -95,9 +95,9 @@ public class SnowTrackManager : NetworkBehaviour
 
             staticSplatBrushMat = staticSplatBrushObject.GetComponent<Renderer>().material;
             staticSplatBrushMat.EnableKeyword("_Alpha");
-        }
 
-        staticSplatBrushObject.transform.localPosition = new Vector3(0,0,0);
+            staticSplatBrushObject.transform.localPosition = new Vector3(0,0,0);
+        }
     }
 
     public void SetSplatBrushAlpha(float alpha) {

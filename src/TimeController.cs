@@ -19,6 +19,7 @@ public class TimeController : NetworkBehaviour
 
     private float currentPhase;
     private Quaternion targetLightAngle;
+    private float lightsRoll;
 
     void Awake()
     {
@@ -26,6 +27,8 @@ public class TimeController : NetworkBehaviour
     }
     void Start()
     {
+        // The rig keeps the roll it has in the scene
+        lightsRoll = lightsParent.transform.eulerAngles.z;
         AdjustLighting(true);
     }
 
@@ -37,13 +40,12 @@ public class TimeController : NetworkBehaviour
             return;
     }
 
-    [ServerCallback]
     public void TickUpdate()
     {
-        if (!NetworkServer.active)
-            return;
+        // The server advances the synced ticks; every instance turns its light rig from them.
+        if (NetworkServer.active)
+            AdvanceTime();
 
-        AdvanceTime();
         AdjustLighting();
     }
 
@@ -109,7 +111,7 @@ public class TimeController : NetworkBehaviour
         // day.
         float offsetHalfway = 180 * Mathf.Floor((calculateAngle(x + (dayLength / 4), dayLength)) / (dayLength / 2));
         float angle = calculateAngle(oscillation + offsetHalfway, 360);
-        targetLightAngle = Quaternion.Euler(new Vector3(angle, -30, lightsParent.transform.rotation.z));
+        targetLightAngle = Quaternion.Euler(new Vector3(angle, -30, lightsRoll));
         if (instant)
         {
             // Used on Start so clients do not lerp from the scene's initial rotation.

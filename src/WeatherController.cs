@@ -34,12 +34,11 @@ public class WeatherController : NetworkBehaviour
         timeController = game.timeController;
     }
 
-    [ServerCallback]
     public void TickUpdate()
     {
-        if (!NetworkServer.active)
-            return;
-        CalculateWeather();
+        // The server moves the synced wind; every instance sets its particles from it.
+        if (NetworkServer.active)
+            CalculateWeather();
         UpdateWeather();
     }
 
@@ -76,9 +75,8 @@ public class WeatherController : NetworkBehaviour
         velMod.z = velCurveZ;
 
         foreach (ParticleSystem windFX in windFXList) {
-            // Only the yaw follows windDirection; x and z here are quaternion components, not
-            // Euler angles.
-            windFX.transform.rotation = Quaternion.Euler(new Vector3(windFX.transform.rotation.x, windDirection, windFX.transform.rotation.z));
+            // Only the yaw follows windDirection; the pitch and roll stay as they are.
+            windFX.transform.rotation = Quaternion.Euler(new Vector3(windFX.transform.eulerAngles.x, windDirection, windFX.transform.eulerAngles.z));
             ParticleSystem.EmissionModule emissionMod = windFX.emission;
             ParticleSystem.MinMaxCurve emissionCurve = emissionMod.rateOverTime;
             // The lower bound can go negative when windSpeed is low.

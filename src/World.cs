@@ -72,14 +72,14 @@ public class World : NetworkBehaviour
             SpawnPlayer();
             isSynced = true;
             Debug.Log("Player is now synced");
+            temperatureOffset = UnityEngine.Random.Range(0, 10000000);
+            weatherOffset = UnityEngine.Random.Range(0, 10000000);
         }
         else
         {   
             WorldGeneration.InitializeWorldGeneration(seed, game.objectPrefabs);
-            CmdRequestSyncChunks(GetComponent<NetworkIdentity>().connectionToClient);
+            CmdRequestSyncChunks();
         }
-        temperatureOffset = UnityEngine.Random.Range(0, 10000000);
-        weatherOffset = UnityEngine.Random.Range(0, 10000000);
         isReady = true;
 
         navMeshSurface.BuildNavMesh();
@@ -118,7 +118,7 @@ public class World : NetworkBehaviour
 
     void CheckViewDistance()
     {   
-        if (!isSynced)
+        if (!isSynced || game.player == null)
         {
             return;
         }
@@ -227,8 +227,9 @@ public class World : NetworkBehaviour
         CheckViewDistance();
     }
 
+    // Mirror fills connection with the sender's connection on the server
     [Command(ignoreAuthority = true)]
-    void CmdRequestSyncChunks(NetworkConnectionToClient connection)
+    void CmdRequestSyncChunks(NetworkConnectionToClient connection = null)
     {   
         int chunksSynced = 0;
         foreach (ChunkCoord coord in chunks.Keys)

@@ -33,6 +33,21 @@ public class JobTests : GameTest
         return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
     }
 
+    // Runs the action as a client that is not the server
+    static void AsClient(System.Action action)
+    {
+        PropertyInfo serverActive = typeof(NetworkServer).GetProperty("active");
+        serverActive.SetValue(null, false);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            serverActive.SetValue(null, true);
+        }
+    }
+
     static void Repeat(int times, string command)
     {
         Run(Enumerable.Repeat(command, times).ToArray());
@@ -121,6 +136,11 @@ public class JobTests : GameTest
             Assert.False(ChunkAt(x, -2).gameObject.activeSelf);
         }
         Assert.Equal(new Vector2(16, 48), new Vector2(world.navMeshSurface.center.x, world.navMeshSurface.center.z));
+
+        // A server with no local player still creates a chunk a client asks for
+        game.player = null;
+        typeof(World).GetMethod("CmdCreateNewChunk", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(world, new object[] { new ChunkCoord(5, 5) });
+        Assert.NotNull(world.GetChunkFromCoord(new ChunkCoord(5, 5)));
     }
 
     [Fact]
@@ -206,6 +226,11 @@ public class JobTests : GameTest
         Assert.True(Quaternion.Angle(dayAngle, time.lightsParent.transform.rotation) > 45f);
         Assert.Equal(0f, sun.intensity);
         Assert.Equal(LightShadows.None, sun.shadows);
+
+        // A client turns its rig toward the ticks the server syncs
+        time.ticks = 2500f;
+        AsClient(time.TickUpdate);
+        Assert.True(Quaternion.Angle(dayAngle, (Quaternion)Private(time, "targetLightAngle")) < 1f);
     }
 
     [Fact]
@@ -230,6 +255,12 @@ public class JobTests : GameTest
             Assert.Equal(39.5f, wind.emission.rateOverTime.constantMin);
             Assert.Equal(40.5f, wind.emission.rateOverTime.constantMax);
         }
+
+        // A client's particles follow the wind the server syncs
+        weather.windDirection = 90f;
+        AsClient(weather.TickUpdate);
+        Assert.Equal(90f, weather.windDirection);
+        Assert.Equal(90f, weather.windFXList[0].transform.eulerAngles.y, 2);
     }
 
     [Fact]
@@ -500,6 +531,12 @@ public class JobTests : GameTest
         Run("press space", "frames 8");
         Assert.Equal(0f, splat.color.a);
         Assert.False(brush.isPlaying);
+
+        // The simple brush stands at its configured offset
+        SnowTrackManager tracks = player.GetComponent<SnowTrackManager>();
+        typeof(SnowTrackManager).GetField("staticSplatBrushOffset", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tracks, new Vector2(0.5f, -0.25f));
+        typeof(SnowTrackManager).GetMethod("InitializeSplatBrush", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tracks, null);
+        Assert.Equal(new Vector3(0.5f, 0, -0.25f), splat.transform.localPosition);
     }
 
     [Fact]
@@ -542,21 +579,20 @@ public class JobTests : GameTest
 
         // The client's half: a chunk that is not the server's own builds the coordinate it is handed
         Chunk chunk = Object.Instantiate(world.chunkPrefab).GetComponent<Chunk>();
-        PropertyInfo serverActive = typeof(NetworkServer).GetProperty("active");
-        serverActive.SetValue(null, false);
-        try
-        {
-            typeof(Chunk).GetMethod("TargetSyncChunk", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(chunk, new object[] { NetworkServer.connections[0], new ChunkCoord(3, 0) });
-        }
-        finally
-        {
-            serverActive.SetValue(null, true);
-        }
+        AsClient(() => typeof(Chunk).GetMethod("TargetSyncChunk", BindingFlags.Instance | BindingFlags.NonPublic)
+            .Invoke(chunk, new object[] { NetworkServer.connections[0], new ChunkCoord(3, 0) }));
         Assert.Same(chunk.gameObject, world.GetChunkFromCoord(new ChunkCoord(3, 0)));
         Vector3[] vertices = chunk.meshFilter.mesh.vertices;
         Assert.Equal(33 * 33, vertices.Length);
         Assert.Equal(WorldGeneration.GenerateHeight(chunk.position + vertices[500]), vertices[500].y, 4);
+
+        // A client's world starts with the offsets the server synced
+        World clientWorld = Object.Instantiate(GameObject.Find("NetworkManager").GetComponent<MyNetworkManager>().worldPrefab).GetComponent<World>();
+        clientWorld.temperatureOffset = 1234;
+        clientWorld.weatherOffset = 5678;
+        AsClient(() => typeof(World).GetMethod("Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(clientWorld, null));
+        Assert.Equal(1234, clientWorld.temperatureOffset);
+        Assert.Equal(5678, clientWorld.weatherOffset);
     }
 
     [Fact]
