@@ -78,7 +78,7 @@ public class DevCommands : NetworkBehaviour {
         }
         else if (Input.GetKeyDown("0"))
         {
-            StartCoroutine(DoThis());
+            StartCoroutine(SpawnItemObjects());
         }
         else if (Input.GetKeyDown("9"))
         {    
@@ -109,7 +109,7 @@ public class DevCommands : NetworkBehaviour {
         }
     }
 
-    IEnumerator DoThis()
+    IEnumerator SpawnItemObjects()
     {
         int i = 0;
         while (i < 100)

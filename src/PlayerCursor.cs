@@ -196,7 +196,7 @@ public class PlayerCursor : MonoBehaviour
         }
 
         // Must add descriptor to itemToPickup!
-        Slot palceholderSlot = itemToPickup.slot;
+        Slot placeholderSlot = itemToPickup.slot;
 
         container.AddItemAtIndex(itemToPickup, 0, amount, true);
 
@@ -207,19 +207,19 @@ public class PlayerCursor : MonoBehaviour
         }
 
         // Set placeholder to placeholder slot - placeholder is updated to slot with count reduced if only moving a portion
-        itemToPickup = palceholderSlot.GetItem();
+        itemToPickup = placeholderSlot.GetItem();
         placeholder = itemToPickup;
 
         // Create new placeholder object if this was the last item in the slot
         if (itemToPickup.IsNull())
         {
-            Debug.Log($"(Cursor) Creating placeholder at slot: {palceholderSlot.index} - {palceholderSlot.parentObject.name}");
+            Debug.Log($"(Cursor) Creating placeholder at slot: {placeholderSlot.index} - {placeholderSlot.parentObject.name}");
             placeholder = GetItem();
             placeholder.instanceData.placeholder = true;
-            placeholder.slot = palceholderSlot;
+            placeholder.slot = placeholderSlot;
         }
         
-        palceholderSlot.GetInventory().UpdateInventoryUI();
+        placeholderSlot.GetInventory().UpdateInventoryUI();
         
         UpdateUI();
     }
@@ -356,11 +356,11 @@ public class PlayerCursor : MonoBehaviour
     // Remove placeholder from original handle
     public void RemovePlaceholder()
     {
-        Inventory callback = placeholder.GetInventory();
+        Inventory inventory = placeholder.GetInventory();
 
         placeholder = new Item();
 
-        callback.UpdateInventoryUI();
+        inventory.UpdateInventoryUI();
     }
 
     // Sets placeholder as permanent and disables dimming

@@ -37,7 +37,7 @@ public static class PlayerData
     public static float startingWater = 100f;
 
     // Respawn stats
-    public static float respawnHelath = 80;
+    public static float respawnHealth = 80;
     public static float respawnTemperature = 80;
     public static float respawnFood = 60f;
     public static float respawnWater = 60f;

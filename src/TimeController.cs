@@ -8,7 +8,7 @@ public class TimeController : NetworkBehaviour
     public Light mainMoonLight;
     public GameObject lightsParent;
     [SyncVar] public int ticksInCycle = 10000; // Number of ticks that marks an in-game day
-    public float lightRotationLerpRate = 2.5f; // How quickly the angle of the lightsParet rotates
+    public float lightRotationLerpRate = 2.5f; // How quickly the angle of the lightsParent rotates
 
     public float daySpeed = 1f;
     public float nightSpeed = 1f;
@@ -96,7 +96,7 @@ public class TimeController : NetworkBehaviour
 
     void AdjustLighting(bool instant = false)
     {
-        float calculateAngle(float x, float freq)
+        float Mod(float x, float freq)
         {
             // Modulo that stays non-negative for negative x, unlike the % operator on floats.
             return x - freq * Mathf.Floor(x / freq);
@@ -106,11 +106,11 @@ public class TimeController : NetworkBehaviour
         // Arctan of the position within a half cycle, scaled by a twentieth of the cycle; the
         // 65.53 factor stretches its limits near plus or minus 90 degrees, so the light sweeps
         // fast near the half-cycle boundaries and stays almost still in between.
-        float oscillation = 65.5307667f * Mathf.Atan((calculateAngle(x + (dayLength / 4), (dayLength / 2)) - (dayLength / 4)) / (dayLength / 20));
+        float oscillation = 65.5307667f * Mathf.Atan((Mod(x + (dayLength / 4), (dayLength / 2)) - (dayLength / 4)) / (dayLength / 20));
         // Adds 180 degrees for one half of the cycle so the oscillation covers a full turn per
         // day.
-        float offsetHalfway = 180 * Mathf.Floor((calculateAngle(x + (dayLength / 4), dayLength)) / (dayLength / 2));
-        float angle = calculateAngle(oscillation + offsetHalfway, 360);
+        float offsetHalfway = 180 * Mathf.Floor((Mod(x + (dayLength / 4), dayLength)) / (dayLength / 2));
+        float angle = Mod(oscillation + offsetHalfway, 360);
         targetLightAngle = Quaternion.Euler(new Vector3(angle, -30, lightsRoll));
         if (instant)
         {
