@@ -211,17 +211,14 @@ public class CharacterControllerScript : NetworkBehaviour
             return;
         }
 
-        string speedDebugTemp = "Current speed: " + currentSpeed.ToString();
-        Debug.Log(speedDebugTemp);
+        Debug.Log("Current speed: " + currentSpeed.ToString());
         
-        string crouchDistDEBUG = "Target crouch distance: " + targetCrouchDistance.ToString() + " Current crouch distance: " + crouchDistance.ToString();
-        Debug.Log(crouchDistDEBUG);
+        Debug.Log("Target crouch distance: " + targetCrouchDistance.ToString() + " Current crouch distance: " + crouchDistance.ToString());
 
         //If second condition remains true then we know that our distance to ground is less than 1 and there is a sufficient downward velocity that were about to land
         bool aboutToTouchGround = (this.isGrounded || rigidBody.velocity.y < this.isFallingVelocityThreshold && this.distToGround >= 0 && this.distToGround < this.isLandingDistanceThreshold);
 
-        string variableDEBUG = "FallingVelocity: " + (Mathf.Round(rigidBody.velocity.y * 1000.0f)/1000.0f).ToString() + " DistToGround: " + this.distToGround.ToString() + " AboutToTouchGround: " + aboutToTouchGround.ToString();
-        Debug.Log(variableDEBUG);
+        Debug.Log("FallingVelocity: " + (Mathf.Round(rigidBody.velocity.y * 1000.0f)/1000.0f).ToString() + " DistToGround: " + this.distToGround.ToString() + " AboutToTouchGround: " + aboutToTouchGround.ToString());
 
         //Update all animation variables
         animator.SetFloat("MovementSpeed", currentSpeed);

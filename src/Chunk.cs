@@ -260,7 +260,6 @@ public class Chunk : NetworkBehaviour
 		}
 
 		int tris = 0;
-		int vertices_ = 0;
 		for (int z = 0; z < WorldData.chunkWidth; z++)
 		{
 			for (int x = 0; x < WorldData.chunkWidth; x++)
@@ -274,7 +273,6 @@ public class Chunk : NetworkBehaviour
 				triangles.Add(tris + WorldData.chunkWidth + 1);
 				triangles.Add(tris + WorldData.chunkWidth + 2);
 				tris++;
-				vertices_ += 6;
 			}
 			// Skips the last vertex of each row so that no quad joins the end of one row to the
 			// start of the next.
@@ -511,9 +509,9 @@ public class Chunk : NetworkBehaviour
 					Vector3 baseN = normals[index];
 					Vector3 chunkN = neighborNormals[chunkIndex];
 
-					float blendX = ((float)baseN.x + (float)chunkN.x) / 2.0f;
-					float blendY = ((float)baseN.y + (float)chunkN.y) / 2.0f;
-					float blendZ = ((float)baseN.z + (float)chunkN.z) / 2.0f;
+					float blendX = (baseN.x + chunkN.x) / 2.0f;
+					float blendY = (baseN.y + chunkN.y) / 2.0f;
+					float blendZ = (baseN.z + chunkN.z) / 2.0f;
 					Vector3 blend = new Vector3(blendX, blendY, blendZ);
 					normals[index] = blend;
 					neighborNormals[chunkIndex] = blend;

@@ -17,7 +17,7 @@ public class UIPane : MonoBehaviour
     public float GetUIWidth()
     {
         // Reports zero width while hidden so layout ignores the pane.
-        return IsEnabled() ? (containerUI).GetUIWidth() : 0;
+        return IsEnabled() ? containerUI.GetUIWidth() : 0;
     }
 
     public void Enable()

@@ -46,8 +46,7 @@ public class WeatherController : NetworkBehaviour
     {
         // Random walk: each tick shifts direction by up to plus or minus windDirectionChangeRate
         // degrees, 0.1 by default, with no bounds.
-        float newValue = windDirection + Random.Range(-10000f * windDirectionChangeRate, 10000f * windDirectionChangeRate)/10000f;
-        windDirection = newValue;
+        windDirection += Random.Range(-10000f * windDirectionChangeRate, 10000f * windDirectionChangeRate)/10000f;
     }
 
     public void UpdateWeather()
