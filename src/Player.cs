@@ -484,9 +484,8 @@ public class Player : NetworkBehaviour
 
     private bool IsInWater()
     {
-        // The water surface is taken as the world height 21.45; GetDepthInWater uses the same
-        // value.
-        return transform.position.y <= 21.45f;
+        // The water surface is WorldGeneration.waterLevel; GetDepthInWater uses the same value.
+        return transform.position.y <= WorldGeneration.waterLevel;
     }
 
     /// <summary>
@@ -511,7 +510,7 @@ public class Player : NetworkBehaviour
 
     private float GetDepthInWater()
     {
-        float depth = 21.45f - transform.position.y;
+        float depth = WorldGeneration.waterLevel - transform.position.y;
         depth = depth < 0 ? 0 : depth;
         depth = depth > PlayerData.playerHeight ? PlayerData.playerHeight : depth;
         
