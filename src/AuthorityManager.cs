@@ -75,12 +75,12 @@ public class AuthorityManager : NetworkBehaviour
     [Command(ignoreAuthority = true)]
     private void CmdRequestAuth(NetworkConnectionToClient connection = null)
     {
-        Debug.Log("(SyncPositionScript) Requesting auth from: " + connection);
+        Debug.Log("(AuthorityManager) Requesting auth from: " + connection);
 
         // Host connection can get auth
         if ((connection == NetworkServer.connections[0] && isActiveAndEnabled) || (!isActiveAndEnabled && networkId.connectionToClient == null))
         {
-            Debug.Log("(SyncPositionScript) Pre-setting auth to: " + connection);
+            Debug.Log("(AuthorityManager) Pre-setting auth to: " + connection);
             SetAuth(connection);
         }
     }

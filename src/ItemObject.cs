@@ -87,10 +87,10 @@ public class ItemObject : Interactable
             return;
         }
 
-        int leftAmount = inventory.AddItem(item);
+        int takenAmount = inventory.AddItem(item);
 
-        item.instanceData.count -= leftAmount;
-        Debug.Log("AAA Picked up " + leftAmount + " items. New count: " + item.instanceData.count);
+        item.instanceData.count -= takenAmount;
+        Debug.Log("(ItemObject) Picked up " + takenAmount + " items. New count: " + item.instanceData.count);
 
         if (item.instanceData.count == 0) {
             claimed = true;
